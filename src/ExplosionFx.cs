@@ -67,7 +67,7 @@ public static class ExplosionFx
     static IEnumerator BoomAfter(NPCHealth h, SkinnedMeshRenderer body, Vector3 start, int id, float seconds)
     {
         Vector3 last = start;
-        float t = SettleDistance;
+        float t = 0f;
         while (t < seconds)
         {
             // Yields before the first sample, so the body gets at least one frame to move.
