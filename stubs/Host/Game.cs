@@ -54,7 +54,7 @@ public static class Game
         Player.Local = me.AddComponent<Player>();
         Npcs = new[] { AddNpc("NPC 1", 0f, 8f), AddNpc("NPC 2", 3f, 8f), AddNpc("NPC 3", 0f, 100f) };
         new GameObject("CombatManager").AddComponent<CombatManager>();
-        _ = new Object[] { new Sneaky(), new Energizing(), new AntiGravity(), new Athletic(), new Explosive() };
+        new Sneaky(); new Energizing(); new AntiGravity(); new Athletic(); new Explosive();
         Wait(3f);
     }
 
