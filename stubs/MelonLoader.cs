@@ -16,22 +16,17 @@ public class MelonInfoAttribute : Attribute
 {
     public Type SystemType { get; }
     public string Name { get; }
-    public string Version { get; }
-    public string Author { get; }
 
     public MelonInfoAttribute(Type type, string name, string version, string author)
     {
-        SystemType = type; Name = name; Version = version; Author = author;
+        SystemType = type; Name = name;
     }
 }
 
 [AttributeUsage(AttributeTargets.Assembly)]
 public class MelonGameAttribute : Attribute
 {
-    public string Developer { get; }
-    public string Name { get; }
-
-    public MelonGameAttribute(string developer, string name) { Developer = developer; Name = name; }
+    public MelonGameAttribute(string developer, string name) { }
 }
 
 public static class MelonLogger
