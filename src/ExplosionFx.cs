@@ -252,7 +252,7 @@ public static class ExplosionFx
             // Seeded with the exploding NPC so its own blast never kills it; the set also keeps an
             // NPC with several colliders from being killed twice.
             var seen = new HashSet<int> { skipNpcId };
-            foreach (var col in Physics.OverlapSphere(pos, 4f))
+            foreach (var col in Physics.OverlapSphere(pos, MadmanState.BlastRadius))
             {
                 // Player colliders get neither damage nor push.
                 if (col.GetComponentInParent<Il2CppScheduleOne.PlayerScripts.Player>() != null) continue; // the player is skipped
@@ -262,7 +262,7 @@ public static class ExplosionFx
                 var rb = col.attachedRigidbody;
                 // Pushes every rigidbody in the 4-unit sphere, ragdoll parts included, with an
                 // upward modifier of 0.5.
-                if (rb != null) rb.AddExplosionForce(600f, pos, 4f, 0.5f);
+                if (rb != null) rb.AddExplosionForce(MadmanState.BlastForce, pos, MadmanState.BlastRadius, 0.5f);
             }
         }
         catch (System.Exception e) { MelonLogger.Warning("[Madman] blast failed: " + e.Message); }
