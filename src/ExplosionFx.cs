@@ -176,7 +176,7 @@ public static class ExplosionFx
             // by the patches as a new hit.
             MadmanState.InBlast = true;
             MelonCoroutines.Start(ClearGuardLater(0.6f));
-            combat.CreateExplosion(pos, (Il2CppScheduleOne.Combat.ExplosionData)dataObj);
+            combat.CreateExplosion(pos, (ExplosionData)dataObj);
             return true;
         }
         catch (System.Exception e)
@@ -199,7 +199,7 @@ public static class ExplosionFx
     // members the type has. The member list is logged when no preset is found.
     static object BuildData()
     {
-        var t = typeof(Il2CppScheduleOne.Combat.ExplosionData);
+        var t = typeof(ExplosionData);
 
         // 1) Preset search: a static member whose type is ExplosionData.
         foreach (var m in t.GetMembers(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
@@ -222,7 +222,7 @@ public static class ExplosionFx
 
         // Reached only when no preset exists. Members that are missing are logged and left at
         // their defaults.
-        var data = new Il2CppScheduleOne.Combat.ExplosionData();
+        var data = new ExplosionData();
         SetNum(data, "DamageRadius", DamageRadius);
         SetNum(data, "MaxDamage", MaxDamage);
         SetNum(data, "PushForceRadius", PushRadius);

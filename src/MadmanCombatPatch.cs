@@ -77,7 +77,7 @@ static class PlayerAttack
 [HarmonyPatch]
 static class MadmanGunPatch
 {
-    static System.Reflection.MethodBase target;
+    static MethodBase target;
     static bool Prepare()
     {
         // When this returns false, Harmony skips the patch instead of failing to load.
@@ -87,7 +87,7 @@ static class MadmanGunPatch
         return target != null;
     }
 
-    static System.Reflection.MethodBase TargetMethod() => target;
+    static MethodBase TargetMethod() => target;
 
     static bool Prefix(object __instance)
     {
@@ -116,7 +116,7 @@ static class MadmanGunPatch
 [HarmonyPatch]
 static class MadmanMeleePatch
 {
-    static System.Reflection.MethodBase target;
+    static MethodBase target;
     static bool Prepare()
     {
         // The generated setter's name varies: take the first declared method
@@ -129,7 +129,7 @@ static class MadmanMeleePatch
         return target != null;
     }
 
-    static System.Reflection.MethodBase TargetMethod() => target;
+    static MethodBase TargetMethod() => target;
 
     // Setter calls on one NPC within 0.15s count as one hit: the first hit
     // knocks out, the second kills (MeleeTracker).

@@ -17,10 +17,8 @@ internal static class Reflect
     /// <summary>
     /// Resolves a method by name, preferring the overload with the fewest parameters.
     /// </summary>
-    public static System.Reflection.MethodBase Find(System.Type t, string name) =>
-        t.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic |
-                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static |
-                     System.Reflection.BindingFlags.FlattenHierarchy)
+    public static MethodBase Find(Type t, string name) =>
+        t.GetMethods(All)
          .Where(m => m.Name == name)
          .OrderBy(m => m.GetParameters().Length)
          .FirstOrDefault();
