@@ -97,10 +97,9 @@ static class MadmanGunPatch
         if (h == null) return true;
         // Every hit on an NPC explodes.
         if (!PlayerAttack.Allowed) return true;
-        var pos = h.transform.position;
         // Boom runs before the Alive check, so hits on dying NPCs still explode, cooldowns
         // permitting.
-        ExplosionFx.Boom(pos, h);
+        ExplosionFx.Boom(h.transform.position, h);
         // Kill only if it was still alive at hit time: otherwise hits on an
         // already-dying (ragdoll-still-moving) NPC go through normally.
         if (!MadmanCombatPatch.Alive(h)) return true;
@@ -154,11 +153,10 @@ static class MadmanMeleePatch
         var now = Time.time;
         // Returning false drops the repeat setter calls of one hit; calls at 1.00s and 1.10s count
         // once.
-        if (lastEvent.TryGetValue(id, out var tt) && now - tt < 0.15f) return false; // same event
+        if (lastEvent.TryGetValue(id, out var last) && now - last < 0.15f) return false; // same event
         lastEvent[id] = now;
 
-        var pos = h.transform.position;
-        ExplosionFx.Boom(pos, h); // explodes on EVERY hit — ExplosionFx cooldowns apply
+        ExplosionFx.Boom(h.transform.position, h); // explodes on EVERY hit — ExplosionFx cooldowns apply
         if (MeleeTracker.RegisterHit(id) >= 2)
         {
             MeleeTracker.Forget(id);
